@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Forms;
+using Gma.UserActivityMonitor;
+using System.Windows.Taskbar;
+
+namespace MouseSwitcher
+{
+    /// <summary>
+    /// Settings are read from the registry on every access, so a changed value takes effect on the
+    /// next hook event without restarting.
+    /// </summary>
+    static class MouseSwitcherSettings
+    {
+        static bool getBooleanValue(String settingName, bool defaultValue) {
+            // The stored value is stringified then parsed, so it must read "True" or "False"; any
+            // other text throws FormatException.
+            return bool.Parse(Application.UserAppDataRegistry.GetValue(settingName, defaultValue).ToString());
+        }
+
+        public static bool SwitchingEnabled {
+            get { return getBooleanValue("SwitchingEnabled", true); }
+        }
+
+        public static bool AutoSwitchEnabled {
+            get { return getBooleanValue("AutoSwitchEnabled", true); }
+        }
+    }
+}
