@@ -1,7 +1,7 @@
 /* Stand-in for the Windows shell's SHAppBarMessage (SHELL32), which is not here: the taskbar is a
    strip along one edge of the X display's default screen, the edge taken from TASKBAR_EDGE (left,
    top, right or bottom; bottom when unset), its thickness from TASKBAR_SIZE (pixels; 40 when unset).
-   It never hides. */
+   It never hides, and like the shell it answers nothing when cbSize is not the structure's size. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -11,6 +11,7 @@ typedef struct { int left, top, right, bottom; } RECT;
 typedef struct { int cbSize; void *hWnd; int uCallbackMessage; int uEdge; RECT rc; intptr_t lParam; } APPBARDATA;
 
 unsigned int SHAppBarMessage(int message, APPBARDATA *data) {
+    if (data->cbSize != sizeof *data) return 0;
     if (message == 4) return 2; /* ABM_GETSTATE: ABS_ALWAYSONTOP */
     if (message != 5) return 0; /* ABM_GETTASKBARPOS alone is answered */
 

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Gma.UserActivityMonitor;
 using System.Windows.Taskbar;
 
@@ -14,7 +15,8 @@ namespace MouseSwitcher
         static bool getBooleanValue(String settingName, bool defaultValue) {
             // The stored value is stringified then parsed, so it must read "True" or "False"; any
             // other text throws FormatException.
-            return bool.Parse(Application.UserAppDataRegistry.GetValue(settingName, defaultValue).ToString());
+            using (RegistryKey key = Application.UserAppDataRegistry)
+                return bool.Parse(key.GetValue(settingName, defaultValue).ToString());
         }
 
         public static bool SwitchingEnabled {
