@@ -64,7 +64,7 @@ namespace System.Windows.Taskbar
             // get taskbar dimensions
             APPBARDATA d = new APPBARDATA();
             d.cbSize = Marshal.SizeOf(d);
-            uint r = SHAppBarMessage((int)ABMsg.ABM_GETTASKBARPOS, ref d);
+            SHAppBarMessage((int)ABMsg.ABM_GETTASKBARPOS, ref d);
 
             // ABEdge's order gives left 0, top 1, right 2, bottom 3, matching the shell's edge
             // codes.
@@ -94,9 +94,8 @@ namespace System.Windows.Taskbar
             // is the taskbar autohide enabled?
             d = new APPBARDATA();
             d.cbSize = Marshal.SizeOf(d);
-            uint i = SHAppBarMessage((int)ABMsg.ABM_GETSTATE, ref d);
+            uint retflag = SHAppBarMessage((int)ABMsg.ABM_GETSTATE, ref d);
 
-            uint retflag = (uint)i;
             // The return is a bit set; autohide with or without always-on-top counts as hidden,
             // other values leave false.
             switch (retflag) {
